@@ -466,7 +466,7 @@ namespace ObtaTix
                 // the same folder leaves it as it is.
                 if (changed)
                 {
-                    StreamWriter writer = new StreamWriter(config.OpenWrite());
+                    StreamWriter writer = new StreamWriter(config.Open(FileMode.Create));
                     if (writer == null)
                     {
                         return;

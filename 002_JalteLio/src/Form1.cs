@@ -295,6 +295,8 @@ namespace JalteLio
             LOG("MyEyeWARE_Canceled");
             LOG("e=" + e.ToString());
             LOG("e.Canceled=" + e.Canceled.ToString());
+            // Polling sees camNOT_IN_OPERATION and closes.
+            timer1.Enabled = true;
         }
 
         /// <summary>

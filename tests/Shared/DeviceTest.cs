@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A test of either program on the stand-in device: the device folder is made, the name file
+/// removed and the settings written for the test, and afterwards every window is closed and the
+/// settings put back as they were.
+/// </summary>
+public abstract class DeviceTest : IDisposable
+{
+    public const string Folder = @"\SystemCF\eyeWARE\";
+    public const string Config = Folder + "cwconf.c2t";
+    public const string NameFile = Folder + "save_fname.txt";
+
+    readonly string configBefore;
+
+    protected DeviceTest(string pictures)
+    {
+        Directory.CreateDirectory(Folder);
+        configBefore = File.Exists(Config) ? File.ReadAllText(Config) : null;
+        WriteConfig("", "IMG");
+        File.Delete(NameFile);
+        if (Directory.Exists(pictures))
+            Directory.Delete(pictures, true);
+    }
+
+    protected static void WriteConfig(string folder, string filename)
+    {
+        File.WriteAllText(Config, ConfigText(folder, filename));
+    }
+
+    protected static string ConfigText(string folder, string filename)
+    {
+        return "<DestFilepath>" + folder + "</DestFilepath>\n<DefaultFilename>" + filename + "</DefaultFilename>\n";
+    }
+
+    /// <summary>
+    /// Pumps the message loop, as the program's own loop would, until the condition holds or
+    /// the seconds have passed.
+    /// </summary>
+    protected static bool WaitFor(Func<bool> condition, double seconds = 3)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.Now > end)
+                return false;
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+        return true;
+    }
+
+    protected static void Click(Form form, string button)
+    {
+        ((Button)form.Controls[button]).PerformClick();
+    }
+
+    /// <summary>
+    /// The stand-in device's display window, with its Trigger and Cancel keys.
+    /// </summary>
+    protected static Form Display()
+    {
+        return Application.OpenForms.Cast<Form>().First(form => form.Controls["Trigger"] != null);
+    }
+
+    /// <summary>
+    /// Sends the window a real Escape key through the X server, as a user's key press arrives.
+    /// </summary>
+    protected static void PressEscape(Form form)
+    {
+        Process xdotool = Process.Start("xdotool", "key --window " + form.Handle + " Escape");
+        WaitFor(() => xdotool.HasExited);
+    }
+
+    protected static T Get<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    protected static void Call(object target, string method, params object[] arguments)
+    {
+        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, arguments);
+    }
+
+    public void Dispose()
+    {
+        // The programs' windows close first: closing them hides the display window.
+        foreach (Form form in Application.OpenForms.Cast<Form>().OrderBy(form => form.Controls["Trigger"] != null).ToArray())
+        {
+            if (!form.IsDisposed)
+                form.Close();
+            form.Dispose();
+        }
+        if (configBefore != null)
+            File.WriteAllText(Config, configBefore);
+        else
+            File.Delete(Config);
+    }
+}
