@@ -318,7 +318,7 @@ namespace JalteLio
                 case eyeWARE.CAMERA_STATUS.camCAMERA_CONTACT:
                 case eyeWARE.CAMERA_STATUS.camSET_EXPOSURE:
                     // Polling stops once the camera is ready; it restarts only from
-                    // FinishedSaving.
+                    // FinishedSaving or Canceled.
                     timer1.Enabled = false;
                     // Camera is ready, so reveal the display when it is hidden.
                     if (MyEyeWARE.DisplayStatus == eyeWARE.ACCESSORY_STATE.REVEALING_DISPLAY)

@@ -99,8 +99,6 @@ namespace TwoTecheyeWARELibraryCE
 
         public string FilePath { get; set; }
 
-        public string LastImageFileSaved { get; private set; }
-
         public bool AutoFocusMotorActive
         {
             get { return autoFocus.Enabled; }
@@ -144,6 +142,8 @@ namespace TwoTecheyeWARELibraryCE
             return display.Visible ? ACCESSORY_STATE.DISPLAYED : ACCESSORY_STATE.HIDE;
         }
 #else
+        public string LastImageFileSaved { get; private set; }
+
         public bool EventRecipient
         {
             get { return eventRecipient; }
@@ -231,10 +231,10 @@ namespace TwoTecheyeWARELibraryCE
                     g.Clear(Color.Gray);
                 picture.Save(file, ImageFormat.Jpeg);
             }
-            LastImageFileSaved = path;
 #if OLDER_LIBRARY
             OnCapture(ACTION_STATUS.IMAGE_SAVED);
 #else
+            LastImageFileSaved = path;
             imageSaved = true;
 #endif
             OnFinishedSaving(true);
