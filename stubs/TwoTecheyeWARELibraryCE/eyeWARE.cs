@@ -217,10 +217,11 @@ namespace TwoTecheyeWARELibraryCE
                 return;
             }
             pictureHeld = false;
-            int n = 1;
-            while (File.Exists(FilePath + filename + n + ".jpg"))
-                ++n;
-            string path = FilePath + filename + n + ".jpg";
+            string path;
+            int n = 0;
+            do
+                path = FilePath + filename + ++n + ".jpg";
+            while (File.Exists(path));
             int folderEnd = path.LastIndexOfAny(new char[] { '\\', '/' });
             if (folderEnd > 0)
                 Directory.CreateDirectory(path.Substring(0, folderEnd));
@@ -358,11 +359,6 @@ namespace TwoTecheyeWARELibraryCE
                 cancel.Click += delegate { camera.Cancel(); };
                 Panel liveView = new Panel { BackColor = Color.Black, Dock = DockStyle.Fill };
                 Controls.AddRange(new Control[] { liveView, State, trigger, cancel });
-            }
-
-            protected override bool ShowWithoutActivation
-            {
-                get { return true; }
             }
         }
     }
