@@ -94,10 +94,14 @@ namespace ObtaTix
             if (needToStopEngine)
                 MyEyeWARE.StopEngine();
 
-            // This runs after the engine is stopped. imageSaved is never cleared, so one
-            // successful save during the session is enough to write the output file.
+            // This runs after the engine is stopped. One successful save during the session is
+            // enough to write the output file. imageSaved is cleared first, because the
+            // Application.Exit in InitOutputFile raises Closing again when the file can't be made.
             if (imageSaved)
+            {
+                imageSaved = false;
                 SaveImageInfo();
+            }
         }
 
         private void InitFileNames()
@@ -164,7 +168,7 @@ namespace ObtaTix
                 // This builds ten random digits plus .tmp, for example 4071823356.tmp.
                 // SaveImageInfo later lists the files that start with this name.
                 for (int i = 0; i < 10; ++i)
-                    MyEyeWARE.Filename += r.Next(0, 9).ToString();
+                    MyEyeWARE.Filename += r.Next(0, 10).ToString();
                 MyEyeWARE.Filename += ".tmp";
             }
         }
@@ -260,6 +264,10 @@ namespace ObtaTix
             // OUTPUT_FILE is recreated on every call, so it holds at most the one path written
             // below, or nothing when no file matches.
             InitOutputFile();
+            if (output == null)
+            {
+                return;
+            }
             System.Threading.Thread.Sleep(2500);
 
             DirectoryInfo dirinfo = new DirectoryInfo(MyEyeWARE.FilePath);

@@ -94,9 +94,11 @@ namespace JalteLio
             MyEyeWARE.EventRecipient = false;
 
             // The name file is written here rather than in FinishedSaving; without a PROCESSED
-            // save any earlier file stays as it was.
+            // save any earlier file stays as it was. imageSaved is cleared first, because the
+            // Application.Exit in SaveImageInfo raises Closing again when the file can't be made.
             if (imageSaved)
             {
+                imageSaved = false;
                 SaveImageInfo();
             }
             CloseLogFile();
@@ -128,6 +130,7 @@ namespace JalteLio
             {
                 log.Flush();
                 log.Close();
+                log = null;
             }
         }
 

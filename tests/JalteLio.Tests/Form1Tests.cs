@@ -81,6 +81,16 @@ namespace JalteLio.Tests
             Assert.Equal(Pictures + "1.jpg", File.ReadAllText(NameFile).Trim());
         }
 
+        [Fact]
+        public void TriggerShowsOnceThatTheNameFileCantBeMadeAndCloses()
+        {
+            Form1 form = StartReady();
+
+            Assert.Equal(1, AnswerMessageBoxes(() => Click(Display(), "Trigger")));
+            Assert.True(form.IsDisposed);
+            Assert.False(File.Exists(NameFile));
+        }
+
         [Theory]
         [InlineData(eyeWARE.SAVE_RESULTS.FINISH_SAVING_NOT_CALLED)]
         [InlineData(eyeWARE.SAVE_RESULTS.INVALID_FILE_TYPE_SETTING)]
@@ -125,6 +135,7 @@ namespace JalteLio.Tests
         {
             Form1 form = StartReady();
             eyeWARE camera = Camera(form);
+            StreamWriter log = Get<StreamWriter>(form, "log");
 
             if (escape)
                 PressEscape(form);
@@ -134,7 +145,7 @@ namespace JalteLio.Tests
             Assert.True(WaitFor(() => form.IsDisposed));
             Assert.Equal(eyeWARE.ACCESSORY_STATE.REVEALING_DISPLAY, camera.DisplayStatus);
             Assert.Equal(eyeWARE.CAMERA_STATUS.camNOT_IN_OPERATION, camera.Status);
-            Assert.Null(Get<StreamWriter>(form, "log").BaseStream);
+            Assert.Null(log.BaseStream);
             Assert.False(File.Exists(NameFile));
         }
 

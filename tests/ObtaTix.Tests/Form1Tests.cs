@@ -185,6 +185,17 @@ namespace ObtaTix.Tests
         }
 
         [Fact]
+        public void CloseShowsOnceThatTheNameFileCantBeMade()
+        {
+            Form1 form = StartWithAPicture();
+            Click(form, "buttonSave");
+
+            Assert.Equal(1, AnswerMessageBoxes(() => Click(form, "buttonClose")));
+            Assert.True(form.IsDisposed);
+            Assert.False(File.Exists(NameFile));
+        }
+
+        [Fact]
         public void TheNameFileHoldsTheNewestPictureOfTheName()
         {
             Directory.CreateDirectory(Pictures);

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -78,6 +79,57 @@ public abstract class DeviceTest : IDisposable
     {
         Process xdotool = Process.Start("xdotool", "key --window " + form.Handle + " Escape");
         WaitFor(() => xdotool.HasExited);
+    }
+
+    /// <summary>
+    /// Runs the action with the device folder moved away, so the name file can't be made, and
+    /// presses OK on each message box as a user would. The folder is back by the second box, so
+    /// a program that keeps asking stops. Returns the number of boxes, and throws what the
+    /// program's window failed with.
+    /// </summary>
+    protected static int AnswerMessageBoxes(Action action)
+    {
+        Exception failure = null;
+        ThreadExceptionEventHandler failed = (sender, e) => failure = e.Exception;
+        Application.ThreadException += failed;
+        string folder = Folder.TrimEnd('\\'), away = folder + ".away";
+        Directory.Move(folder, away);
+        int boxes = 0;
+        bool done = false;
+        Thread user = new Thread(() =>
+        {
+            string answered = "";
+            while (!done)
+            {
+                Process search = Process.Start(new ProcessStartInfo("xdotool", "search --onlyvisible --name ^OK$") { UseShellExecute = false, RedirectStandardOutput = true });
+                string box = search.StandardOutput.ReadToEnd().Trim().Split('\n').Last();
+                search.WaitForExit();
+                if (box.Length > 0 && box != answered)
+                {
+                    if (++boxes == 2)
+                        Directory.Move(away, folder);
+                    Process.Start("xdotool", "mousemove --window " + box + " 5 5 click 1").WaitForExit();
+                    answered = box;
+                }
+                Thread.Sleep(100);
+            }
+        });
+        user.Start();
+        try
+        {
+            action();
+        }
+        finally
+        {
+            done = true;
+            user.Join();
+            if (Directory.Exists(away))
+                Directory.Move(away, folder);
+            Application.ThreadException -= failed;
+        }
+        if (failure != null)
+            ExceptionDispatchInfo.Capture(failure).Throw();
+        return boxes;
     }
 
     protected static T Get<T>(object target, string field)
