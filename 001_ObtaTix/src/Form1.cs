@@ -1,145 +1,494 @@
+using System;
+using System.Text;
+using System.Windows.Forms;
+using TwoTecheyeWARELibraryCE;
+
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions; 
+
 namespace ObtaTix
 {
-    partial class Form1
+    public partial class Form1 : Form    
     {
-        /// <summary>
-        /// Required designer variable.
-        /// </summary>
-        private System.ComponentModel.IContainer components = null;
+        [DllImport("coredll.dll", EntryPoint = "FindWindowW", SetLastError = true)] // W version
+        static extern IntPtr FindWindowW(String lpClass, String lpWindow); 
 
         /// <summary>
-        /// Clean up any resources being used.
+        /// These are fixed device paths. The folder is not created here, so FileMode.Create can
+        /// only open these files if it already exists.
         /// </summary>
-        protected override void Dispose(bool disposing)
+        const string LOG_FILE = @"\SystemCF\eyeWARE\camera_log.txt";
+        const string OUTPUT_FILE = @"\SystemCF\eyeWARE\save_fname.txt";
+        const string ORIG_CONFIG_FILE = @"\SystemCF\eyeWARE\cwconf.c2t";
+
+        TwoTecheyeWARELibraryCE.eyeWARE MyEyeWARE;
+
+        //a variable to track the state of the eyeWARE engine - whether we had to start it (true) or it was already running
+        bool needToStopEngine;
+
+        StreamWriter log;
+        StreamWriter output;
+
+        bool imageSaved = false;
+        string m_imagePath;
+
+        public Form1(string imagePath)
         {
-            if (disposing && (components != null))
+            InitializeComponent();
+
+            m_imagePath = imagePath;
+
+            // This runs before the engine object is created and before InitFileNames reads
+            // DestFilepath back, so the folder passed in is in place first.
+            UpdateConfigFilePath();
+
+            //stop the engine when we exit if we had to start it
+            //http://msdn2.microsoft.com/en-us/library/ms229603.aspx discourages ! operator use for less readable code
+            //use == false to achieve the same less confusing
+            needToStopEngine = (IsEyeWareAppRunning() == false);
+
+            //intialize the eyeWARE object - when we start it here it will not start the full version of the engine
+            MyEyeWARE = new TwoTecheyeWARELibraryCE.eyeWARE(needToStopEngine);
+
+                        InitFileNames();
+
+            //register my events with the library
+            MyEyeWARE.FinishedSaving += new TwoTecheyeWARELibraryCE.eyeWARE.FinishedSavingEventHandler(MyEyeWARE_FinishedSaving);
+            MyEyeWARE.Timeout += new TwoTecheyeWARELibraryCE.eyeWARE.TimeoutEventHandler(MyEyeWARE_Timeout);
+            MyEyeWARE.Capture += new TwoTecheyeWARELibraryCE.eyeWARE.CaptureEventHandler(MyEyeWARE_Capture);
+            MyEyeWARE.Canceled += new TwoTecheyeWARELibraryCE.eyeWARE.CancelEventHandler(MyEyeWARE_Canceled);
+        }
+
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            //initialize the screen
+            //disable the save button
+            buttonSave.Enabled = false;
+
+            //disable the manual focus buttons
+            buttonFocusUp.Enabled = false;
+            buttonFocusDown.Enabled = false;
+
+            //disable the Take Picture button - we must have an active camera to enable it
+            buttonTakePicture.Enabled = false;
+
+            //start the timer that checks for camera & window ready for activity
+            timer1.Interval = 250;
+            // Polling continues until CAPTURE_COMPLETE stops it, and MyEyeWARE_FinishedSaving
+            // turns it back on.
+            timer1.Enabled = true;
+        }
+
+        private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            timer1.Enabled = false;
+
+            //if the display is still DISPLAYED, hide it
+            if (MyEyeWARE.Display(TwoTecheyeWARELibraryCE.eyeWARE.ACCESSORY_STATE.GET) == TwoTecheyeWARELibraryCE.eyeWARE.ACCESSORY_STATE.DISPLAYED)
             {
-                components.Dispose();
+                MyEyeWARE.Display(TwoTecheyeWARELibraryCE.eyeWARE.ACCESSORY_STATE.HIDE);
             }
-            base.Dispose(disposing);
+
+            //only stop the eyeWARE engine if that's what we had to start
+            if (needToStopEngine)
+                MyEyeWARE.StopEngine();
+
+            // This runs after the engine is stopped. One successful save during the session is
+            // enough to write the output file. imageSaved is cleared first, because the
+            // Application.Exit in InitOutputFile raises Closing again when the file can't be made.
+            if (imageSaved)
+            {
+                imageSaved = false;
+                SaveImageInfo();
+            }
         }
 
-        #region Windows Form Designer generated code
-
-        /// <summary>
-        /// Required method for Designer support - do not modify
-        /// the contents of this method with the code editor.
-        /// </summary>
-        private void InitializeComponent()
+        private void InitFileNames()
         {
-            this.buttonSave = new System.Windows.Forms.Button();
-            this.panel1 = new System.Windows.Forms.Panel();
-            this.buttonClose = new System.Windows.Forms.Button();
-            this.buttonTakePicture = new System.Windows.Forms.Button();
-            this.buttonFocusDown = new System.Windows.Forms.Button();
-            this.buttonFocusUp = new System.Windows.Forms.Button();
-            this.timer1 = new System.Windows.Forms.Timer();
-            this.label1 = new System.Windows.Forms.Label();
-            this.SuspendLayout();
-            // 
-            // buttonSave
-            // 
-            this.buttonSave.Location = new System.Drawing.Point(243, 219);
-            this.buttonSave.Name = "buttonSave";
-            this.buttonSave.Size = new System.Drawing.Size(67, 20);
-            this.buttonSave.TabIndex = 18;
-            this.buttonSave.Text = "Save";
-            this.buttonSave.Click += new System.EventHandler(this.buttonSave_Click);
-            // 
-            // panel1
-            // 
-            this.panel1.BackColor = System.Drawing.SystemColors.HighlightText;
-            this.panel1.Location = new System.Drawing.Point(0, 28);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(320, 185);
-            // 
-            // buttonClose
-            // 
-            this.buttonClose.Location = new System.Drawing.Point(271, 2);
-            this.buttonClose.Name = "buttonClose";
-            this.buttonClose.Size = new System.Drawing.Size(49, 20);
-            this.buttonClose.TabIndex = 17;
-            this.buttonClose.Text = "Close";
-            this.buttonClose.Click += new System.EventHandler(this.buttonClose_Click);
-            // 
-            // buttonTakePicture
-            // 
-            this.buttonTakePicture.Location = new System.Drawing.Point(2, 219);
-            this.buttonTakePicture.Name = "buttonTakePicture";
-            this.buttonTakePicture.Size = new System.Drawing.Size(88, 20);
-            this.buttonTakePicture.TabIndex = 16;
-            this.buttonTakePicture.Text = "Prepare";
-            this.buttonTakePicture.Click += new System.EventHandler(this.buttonTakePicture_Click);
-            // 
-            // buttonFocusDown
-            // 
-            this.buttonFocusDown.Location = new System.Drawing.Point(169, 219);
-            this.buttonFocusDown.Name = "buttonFocusDown";
-            this.buttonFocusDown.Size = new System.Drawing.Size(67, 20);
-            this.buttonFocusDown.TabIndex = 15;
-            this.buttonFocusDown.Text = "Focus -";
-            this.buttonFocusDown.Click += new System.EventHandler(this.buttonFocusDown_Click);
-            // 
-            // buttonFocusUp
-            // 
-            this.buttonFocusUp.Location = new System.Drawing.Point(96, 219);
-            this.buttonFocusUp.Name = "buttonFocusUp";
-            this.buttonFocusUp.Size = new System.Drawing.Size(67, 20);
-            this.buttonFocusUp.TabIndex = 14;
-            this.buttonFocusUp.Text = "Focus +";
-            this.buttonFocusUp.Click += new System.EventHandler(this.buttonFocusUp_Click);
-            // 
-            // label1
-            // 
-            this.label1.Location = new System.Drawing.Point(165, 2);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(100, 20);
-            // 
-            // timer1
-            // 
-            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
-            // 
-            // Form1
-            // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            this.ClientSize = new System.Drawing.Size(320, 240);
-            this.ControlBox = false;
-            this.Controls.Add(this.label1);
-            this.Controls.Add(this.buttonSave);
-            this.Controls.Add(this.panel1);
-            this.Controls.Add(this.buttonClose);
-            this.Controls.Add(this.buttonTakePicture);
-            this.Controls.Add(this.buttonFocusDown);
-            this.Controls.Add(this.buttonFocusUp);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Name = "Form1";
-            this.Text = "Form1";
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
-            this.ResumeLayout(false);
+            if (File.Exists(MyEyeWARE.CameraConfigFileLocation))
+            {
+                StreamReader config = File.OpenText(MyEyeWARE.CameraConfigFileLocation);
 
+                if (config != null)
+                {
+                    bool foundFilePath = false;
+                    bool foundFilename = false;
+
+                    while (!config.EndOfStream &&
+                        (!foundFilePath || !foundFilename))
+                    {
+                        string line = config.ReadLine();
+                        if (line != null)
+                        {
+                            //first look for FilePath
+                            if (!foundFilePath)
+                            {
+                                // The match is per line: the tag must start the line after
+                                // optional spaces and end it with nothing after. The first match
+                                // of each tag wins, and reading stops once both are found.
+                                Match m = Regex.Match(line, @"^[ ]*<DestFilepath>([\w\W]*?)</DestFilepath>$");
+                                if (m.Success)
+                                {
+                                    MyEyeWARE.FilePath = m.Groups[1].ToString();
+                                    foundFilePath = true;
+                                }
+                            }
+                            if (!foundFilename)
+                            {
+                                Match m = Regex.Match(line, @"^[ ]*<DefaultFilename>([\w\W]*?)</DefaultFilename>$");
+                                if (m.Success)
+                                {
+                                    MyEyeWARE.Filename = m.Groups[1].ToString();
+                                    foundFilename = true;
+                                }
+                            }
+                        }
+                    }
+                }
+
+                config.Close();
+            }
+
+            //if we still don't have filepath, filename
+            if (MyEyeWARE.FilePath == null || MyEyeWARE.FilePath.Length == 0)
+            {
+                //make the folder if it doesn't exist - if this fails, change it later
+                if (!Directory.Exists(@"\Temp"))
+                    Directory.CreateDirectory(@"\Temp");
+
+                // The trailing backslash is required because SaveImageInfo joins FilePath and the
+                // file name by plain concatenation.
+                MyEyeWARE.FilePath = @"\Temp\";
+            }
+            if (MyEyeWARE.Filename == null || MyEyeWARE.Filename.Length == 0)
+            {
+                MyEyeWARE.Filename = @"";
+                Random r = new Random();
+                // This builds ten random digits plus .tmp, for example 4071823356.tmp.
+                // SaveImageInfo later lists the files that start with this name.
+                for (int i = 0; i < 10; ++i)
+                    MyEyeWARE.Filename += r.Next(0, 10).ToString();
+                MyEyeWARE.Filename += ".tmp";
+            }
         }
 
-        #endregion
+        private void InitLogFile()
+        {
+            string l_LogFileName = LOG_FILE;
+            try
+            {
+                FileStream l_LogStream = new FileStream(l_LogFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
+                log = new StreamWriter(l_LogStream);
+            }
+            catch (System.Exception err)
+            {
+                MessageBox.Show(err.Message);
+                Application.Exit();
+            }
+        }
 
-        private System.Windows.Forms.Button buttonSave;
-        /// <summary>
-        /// This panel fills the band between the top row (Close, label1) and the bottom button row.
-        /// The form has no border or control box, so buttonClose is the on-screen way out.
-        /// </summary>
-        private System.Windows.Forms.Panel panel1;
-        private System.Windows.Forms.Button buttonClose;
-        private System.Windows.Forms.Button buttonTakePicture;
-        private System.Windows.Forms.Button buttonFocusDown;
-        private System.Windows.Forms.Button buttonFocusUp;
-        /// <summary>
-        /// The interval and first start are set in Form1_Load, and the camera handlers switch it
-        /// off and on afterwards.
-        /// </summary>
-        private System.Windows.Forms.Timer timer1;
-        private System.Windows.Forms.Label label1;
+        private void InitOutputFile()
+        {
+
+            string l_OutputFileName = OUTPUT_FILE;
+
+            try
+            {
+
+                FileStream l_OutputStream = new FileStream(l_OutputFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
+                output = new StreamWriter(l_OutputStream);
+            }
+            catch (System.Exception err)
+            {
+                MessageBox.Show(err.Message);
+                Application.Exit();
+            }
+        }
+
+        private bool IsEyeWareAppRunning()
+        {
+            // The engine counts as running if either window exists: one found by its title, the
+            // other by a class name built from the engine's executable path.
+            IntPtr hWnd = FindWindowW(null, "eyeWAREengine");
+            IntPtr hWndAGL = FindWindowW("#NETCF_AGL_PARK_\\SystemCF\\eyeWARE\\eyeWAREengine.exe", null);
+            if (hWnd.ToInt32() != 0 || hWndAGL.ToInt32() != 0)
+                return true;
+            else
+                return false;
+        }
+
+        private void buttonFocusUp_Click(object sender, EventArgs e)
+        {
+            MyEyeWARE.ManualFocusForward();
+        }
+
+        private void buttonFocusDown_Click(object sender, EventArgs e)
+        {
+            MyEyeWARE.ManualFocusBack();
+        }
+
+        private void buttonTakePicture_Click(object sender, EventArgs e)
+        {
+            // Presses are ignored while the autofocus motor is moving. The same button first
+            // prepares and then takes the picture, and its label is switched by MyEyeWARE_Capture.
+            if (!MyEyeWARE.AutoFocusMotorActive)
+                MyEyeWARE.CameraEvent();
+        }
+
+        private void buttonClose_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void buttonSave_Click(object sender, EventArgs e)
+        {
+            MyEyeWARE.SaveImage();
+        }
+
+        void MyEyeWARE_FinishedSaving(object sender, FinishedSavingEventArgs e)
+        {
+            // The Save button is disabled and polling resumes even when saving did not finish.
+            if (e.FinishedSaving)
+                imageSaved = true;
+
+            //if image saved, then disable the Save button
+            buttonSave.Enabled = false;
+
+            //start the timer up to catch new states
+            timer1.Enabled = true;
+        }
+
+        private void SaveImageInfo()
+        {
+            // OUTPUT_FILE is recreated on every call, so it holds at most the one path written
+            // below, or nothing when no file matches.
+            InitOutputFile();
+            if (output == null)
+            {
+                return;
+            }
+            System.Threading.Thread.Sleep(2500);
+
+            DirectoryInfo dirinfo = new DirectoryInfo(MyEyeWARE.FilePath);
+
+            if (dirinfo != null)
+            {
+                // This is a prefix match, so any file whose name starts with Filename counts. For
+                // example, Filename img also picks up img2.jpg.
+                FileInfo[] fileInfos = dirinfo.GetFiles(MyEyeWARE.Filename + "*");
+
+                if (fileInfos != null && fileInfos.Length > 0)
+                {
+                    string newestFileName = fileInfos[0].Name;
+                    DateTime newestFileDate = fileInfos[0].LastWriteTime;
+
+                    for (int i = 1; i < fileInfos.Length; ++i)
+                    {
+                        DateTime checkDate = fileInfos[i].LastWriteTime;
+                        // Only a strictly newer time replaces the current pick, so on equal times
+                        // the earlier entry in the listing is kept.
+                        if (DateTime.Compare(checkDate, newestFileDate) == 1)
+                        {
+                            //the new checkDate is newer
+                            newestFileDate = checkDate;
+                            newestFileName = fileInfos[i].Name;
+                        }
+                    }
+                    // No separator is added, so FilePath must end with one. For example, \Temp\
+                    // plus 4071823356.tmp gives \Temp\4071823356.tmp.
+                    output.WriteLine(MyEyeWARE.FilePath + newestFileName);
+                }
+            }
+
+            output.Close();
+        }
+
+        void MyEyeWARE_Timeout(object sender, TimeoutEventArgs e)
+        {
+            if (e.Timeout)
+            {
+                //update the screen
+                buttonTakePicture.Text = "Prepare";
+                // A timeout returns the screen to the Prepare stage, and the Take Picture button
+                // stays enabled.
+                buttonSave.Enabled = false;
+                buttonFocusUp.Enabled = false;
+                buttonFocusDown.Enabled = false;
+            }
+        }
+
+        void MyEyeWARE_Capture(object sender, CaptureEventArgs e)
+        {
+                        switch (e.CaptureAction)
+            {
+                case TwoTecheyeWARELibraryCE.eyeWARE.ACTION_STATUS.AUTO_FOCUS_COMPLETED:
+                    buttonTakePicture.Text = "Take Picture";
+                    buttonSave.Enabled = false;
+                    buttonFocusUp.Enabled = true;
+                    buttonFocusDown.Enabled = true;
+                    break;
+                case TwoTecheyeWARELibraryCE.eyeWARE.ACTION_STATUS.IMAGE_READY:
+                    buttonTakePicture.Text = "Prepare";
+                    buttonSave.Enabled = true;
+                    buttonFocusUp.Enabled = false;
+                    buttonFocusDown.Enabled = false;
+                    break;
+                case TwoTecheyeWARELibraryCE.eyeWARE.ACTION_STATUS.IMAGE_SAVED:
+                    buttonTakePicture.Text = "Prepare";
+                    buttonSave.Enabled = false;
+                    buttonFocusUp.Enabled = false;
+                    buttonFocusDown.Enabled = false;
+                    break;
+                case TwoTecheyeWARELibraryCE.eyeWARE.ACTION_STATUS.IMAGE_UPLOADED:
+                    buttonTakePicture.Text = "Prepare";
+                    buttonSave.Enabled = false;
+                    buttonFocusUp.Enabled = false;
+                    buttonFocusDown.Enabled = false;
+                    break;
+            }
+        }
+
+        void MyEyeWARE_Canceled(object sender, eyeWARECancelEventArgs e)
+        {
+        }
+
+        private void timer1_Tick(object sender, EventArgs e)
+        {
+            // The status is shown on every tick, including states the switch below does nothing
+            // for.
+            label1.Text = MyEyeWARE.Status.ToString();
+
+            switch (MyEyeWARE.Status)
+            {
+                default:
+                    //it is an error condition - don't do anything now
+                    break;
+
+                case TwoTecheyeWARELibraryCE.eyeWARE.CAMERA_STATUS.BEGIN_CAPTURE:
+                    buttonSave.Enabled = false;
+                    buttonFocusUp.Enabled = false;
+                    buttonFocusDown.Enabled = false;
+                    buttonTakePicture.Enabled = false;
+                    break;
+
+                case TwoTecheyeWARELibraryCE.eyeWARE.CAMERA_STATUS.CAPTURE_COMPLETE:  
+                    //the user can now capture an image
+                    buttonTakePicture.Enabled = true;
+
+                    //stop the timer to reduce overhead
+                    timer1.Enabled = false;
+
+                    //if the accessory display is hidden, show it
+                    if (MyEyeWARE.Display(TwoTecheyeWARELibraryCE.eyeWARE.ACCESSORY_STATE.GET) == TwoTecheyeWARELibraryCE.eyeWARE.ACCESSORY_STATE.HIDE)
+                        MyEyeWARE.Display(TwoTecheyeWARELibraryCE.eyeWARE.ACCESSORY_STATE.DISPLAYED);
+                    break;
+
+                case TwoTecheyeWARELibraryCE.eyeWARE.CAMERA_STATUS.STOPPED:
+                    buttonSave.Enabled = false;
+                    buttonFocusUp.Enabled = false;
+                    buttonFocusDown.Enabled = false;
+                    buttonTakePicture.Enabled = false;
+                    break;
+                case TwoTecheyeWARELibraryCE.eyeWARE.CAMERA_STATUS.START:
+                    buttonSave.Enabled = false;
+                    buttonFocusUp.Enabled = false;
+                    buttonFocusDown.Enabled = false;
+                    buttonTakePicture.Enabled = false;
+                    break;
+                case TwoTecheyeWARELibraryCE.eyeWARE.CAMERA_STATUS.GENERAL_ERROR:
+                    buttonSave.Enabled = false;
+                    buttonFocusUp.Enabled = false;
+                    buttonFocusDown.Enabled = false;
+                    buttonTakePicture.Enabled = false;
+                    break;
+            }
+	}
+
+        private void UpdateConfigFilePath()
+        {
+            try
+            {
+                FileInfo config = new FileInfo(ORIG_CONFIG_FILE);
+                if (config == null)
+                {
+                    return;
+                }
+
+                if (!config.Exists)
+                {
+                    return;
+                }
+
+                if (config.Length <= 0)
+                {
+                    return;
+                }
+
+                StringBuilder sb = new StringBuilder((int)config.Length);
+
+                StreamReader reader = config.OpenText();
+                if (reader == null)
+                {
+                    return;
+                }
+
+                sb.Append(reader.ReadToEnd());
+
+                reader.Close();
+
+                bool changed = false;
+
+                // Unlike InitFileNames, this pattern is not tied to a line, so the first
+                // DestFilepath element anywhere in the file is rewritten, even when other text
+                // shares its line.
+                Match m = Regex.Match(sb.ToString(), @"<DestFilepath>([\w\W]*?)</DestFilepath>");
+                
+                if (m.Success && m.Groups.Count >= 2)
+                {
+                    int newPathGroupIndex = m.Groups[1].Index;
+                    int newPathGroupLength = m.Groups[1].Length;
+
+                    // An empty element has no text to replace, so the path is inserted at the
+                    // group's start. For example, <DestFilepath></DestFilepath> with \Images\
+                    // becomes <DestFilepath>\Images\</DestFilepath>.
+                    if (newPathGroupLength == 0)
+                    {
+                        sb.Insert(newPathGroupIndex, m_imagePath);
+                        changed = true;
+                    }
+                    else
+                    {
+                        string newPath = m.Groups[1].ToString();
+                        if (newPath != m_imagePath)
+                        {
+                            // The replacement is limited to the group's span, so the same text
+                            // elsewhere in the file is left untouched.
+                            sb.Replace(newPath, m_imagePath, newPathGroupIndex, newPathGroupLength);
+                            changed = true;
+                        }
+                    }
+                }
+
+                // The file is written only when the path actually differs, so a second launch with
+                // the same folder leaves it as it is.
+                if (changed)
+                {
+                    StreamWriter writer = new StreamWriter(config.Open(FileMode.Create));
+                    if (writer == null)
+                    {
+                        return;
+                    }
+
+                    writer.Write(sb.ToString());
+
+                    writer.Close();
+                }
+            }
+            catch (System.Exception e)
+            {
+                MessageBox.Show(e.Message);
+            }
+        }
     }
 }
