@@ -51,7 +51,7 @@ namespace ObtaTix
             //intialize the eyeWARE object - when we start it here it will not start the full version of the engine
             MyEyeWARE = new TwoTecheyeWARELibraryCE.eyeWARE(needToStopEngine);
 
-                        InitFileNames();
+            InitFileNames();
 
             //register my events with the library
             MyEyeWARE.FinishedSaving += new TwoTecheyeWARELibraryCE.eyeWARE.FinishedSavingEventHandler(MyEyeWARE_FinishedSaving);
@@ -320,7 +320,7 @@ namespace ObtaTix
 
         void MyEyeWARE_Capture(object sender, CaptureEventArgs e)
         {
-                        switch (e.CaptureAction)
+            switch (e.CaptureAction)
             {
                 case TwoTecheyeWARELibraryCE.eyeWARE.ACTION_STATUS.AUTO_FOCUS_COMPLETED:
                     buttonTakePicture.Text = "Take Picture";
@@ -403,7 +403,7 @@ namespace ObtaTix
                     buttonTakePicture.Enabled = false;
                     break;
             }
-	}
+        }
 
         private void UpdateConfigFilePath()
         {
