@@ -175,10 +175,9 @@ namespace ObtaTix
 
         private void InitLogFile()
         {
-            string l_LogFileName = LOG_FILE;
             try
             {
-                FileStream l_LogStream = new FileStream(l_LogFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
+                FileStream l_LogStream = new FileStream(LOG_FILE, FileMode.Create, FileAccess.Write, FileShare.Read);
                 log = new StreamWriter(l_LogStream);
             }
             catch (System.Exception err)
@@ -190,13 +189,9 @@ namespace ObtaTix
 
         private void InitOutputFile()
         {
-
-            string l_OutputFileName = OUTPUT_FILE;
-
             try
             {
-
-                FileStream l_OutputStream = new FileStream(l_OutputFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
+                FileStream l_OutputStream = new FileStream(OUTPUT_FILE, FileMode.Create, FileAccess.Write, FileShare.Read);
                 output = new StreamWriter(l_OutputStream);
             }
             catch (System.Exception err)
