@@ -441,25 +441,25 @@ namespace ObtaTix
                 
                 if (m.Success && m.Groups.Count >= 2)
                 {
-                    int newPathGroupIndex = m.Groups[1].Index;
-                    int newPathGroupLength = m.Groups[1].Length;
+                    int pathGroupIndex = m.Groups[1].Index;
+                    int pathGroupLength = m.Groups[1].Length;
 
                     // An empty element has no text to replace, so the path is inserted at the
                     // group's start. For example, <DestFilepath></DestFilepath> with \Images\
                     // becomes <DestFilepath>\Images\</DestFilepath>.
-                    if (newPathGroupLength == 0)
+                    if (pathGroupLength == 0)
                     {
-                        sb.Insert(newPathGroupIndex, m_imagePath);
+                        sb.Insert(pathGroupIndex, m_imagePath);
                         changed = true;
                     }
                     else
                     {
-                        string newPath = m.Groups[1].ToString();
-                        if (newPath != m_imagePath)
+                        string oldPath = m.Groups[1].ToString();
+                        if (oldPath != m_imagePath)
                         {
                             // The replacement is limited to the group's span, so the same text
                             // elsewhere in the file is left untouched.
-                            sb.Replace(newPath, m_imagePath, newPathGroupIndex, newPathGroupLength);
+                            sb.Replace(oldPath, m_imagePath, pathGroupIndex, pathGroupLength);
                             changed = true;
                         }
                     }
