@@ -42,9 +42,8 @@ namespace JalteLio
 
             // Checked before the eyeWARE object is created; the result goes to its constructor and
             // also decides StopEngine on closing.
-            bool stopEngine = !IsEyeWareAppRunning();
-            needToStopEngine = stopEngine;
-            MyEyeWARE = new eyeWARE(stopEngine);
+            needToStopEngine = !IsEyeWareAppRunning();
+            MyEyeWARE = new eyeWARE(needToStopEngine);
 
 
             LOG("imagePath=" + imagePath);
