@@ -364,7 +364,7 @@ namespace JalteLio
             LOG("e.KeyData=" + e.KeyData.ToString());
             LOG("e.KeyValue=" + e.KeyValue.ToString());
             // Only used for testing.
-            if (e.KeyValue == 27)   // Escape key
+            if (e.KeyCode == Keys.Escape)
             {
                 // Goes through Form1_Closing like the Close button, so engine shutdown and the
                 // name file still happen.
