@@ -146,12 +146,12 @@ namespace JalteLio
         private bool IsEyeWareAppRunning()
         {
             IntPtr hwnd;
-            IntPtr hwnd0;
+            IntPtr hwndAGL;
             // Either a window titled "eyeWARE" or a window of the engine's class counts as
             // running; a zero handle means not found.
             hwnd = FindWindowW(null, "eyeWARE");
-            hwnd0 = FindWindowW("#NETCF_AGL_PARK_\\SystemCF\\eyeWARE\\eyeWAREengine.exe", null);
-            if (hwnd.ToInt32() != 0 || hwnd0.ToInt32() != 0)
+            hwndAGL = FindWindowW("#NETCF_AGL_PARK_\\SystemCF\\eyeWARE\\eyeWAREengine.exe", null);
+            if (hwnd.ToInt32() != 0 || hwndAGL.ToInt32() != 0)
             {
                 return true;
             }
@@ -230,9 +230,9 @@ namespace JalteLio
                 LOG("LastImageFileSaved=" + MyEyeWARE.LastImageFileSaved);
 
                 // Create replaces any previous contents, so the file holds only the latest name.
-                System.IO.FileStream debugFile = new System.IO.FileStream(OUTPUT_FILE,
+                System.IO.FileStream outputFile = new System.IO.FileStream(OUTPUT_FILE,
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
-                System.IO.StreamWriter fsw = new System.IO.StreamWriter(debugFile);
+                System.IO.StreamWriter fsw = new System.IO.StreamWriter(outputFile);
                 fsw.WriteLine(MyEyeWARE.LastImageFileSaved);
                 fsw.Close();
             }
